@@ -65,6 +65,7 @@ namespace Particle3DSample
         public ParticleManager(Microsoft.Xna.Framework.Game g, GraphicsDevice d, ContentManager Content)
         {
             device = d;
+            this.Content = Content;
             // The particle systems are actual GameComponents, so they need to be added to the Components collection. This lets the component manager take care of initialization and updating.
             explosionParticles = new ParticleSystem(g, Content, "ExplosionSettings");
             explosionSmokeParticles = new ParticleSystem(g, Content, "ExplosionSmokeSettings");
