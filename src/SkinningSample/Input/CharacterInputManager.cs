@@ -71,7 +71,7 @@ namespace SkinningSample.Input
             KeyboardState keyboard = Keyboard.GetState();
 
             input = pad.ThumbSticks.Left;
-            input += keyboardToVector2();
+            input += DPadToVector2();
 
             bool pressButtonA = pad.Buttons.A == ButtonState.Pressed;
             bool pressButtonB = pad.Buttons.B == ButtonState.Pressed;

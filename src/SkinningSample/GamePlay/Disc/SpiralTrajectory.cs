@@ -85,8 +85,8 @@ namespace SkinningSample.GamePlay.Disc
             return n;
         }
         /// <summary>
-        /// The field order must match receiveFromNetwork. X of the position and the direction are
-        /// mirrored for the other peer.
+        /// The field order must match receiveFromNetwork. X of the position is mirrored for the
+        /// other peer; the direction is player-relative and the receiver's player 1 mirrors it.
         /// </summary>
         public override void sendOverNetwork(PacketWriter pw)
         {
@@ -94,7 +94,7 @@ namespace SkinningSample.GamePlay.Disc
             pw.Write((byte)PowerType.Spiral);
             pw.Write(invertedPlayerPos);
             pw.Write(linearSpeed);
-            pw.Write(new Vector2(-c.direction.X,c.direction.Y));
+            pw.Write(c.direction);
             pw.Write(c.radius);
             pw.Write(c.right);
             pw.Write(rand);

@@ -103,8 +103,9 @@ namespace SkinningSample.GamePlay.Disc
 
         public override void sendOverNetwork(PacketWriter pw) {
             pw.Write((byte)0);
-            pw.Write(currentPosition);
-            pw.Write(currentDirection);
+            pw.Write(new Vector2(-currentPosition.X, currentPosition.Y));
+            pw.Write(new Vector2(-initialDirection.X, initialDirection.Y));
+            pw.Write(linearTrajectory.speed);
         }
 
         /// <summary>

@@ -1,0 +1,10 @@
+namespace SkinningSample.Input
+{
+    /// <summary>
+    /// The button recorded in a frame: none, A or B.
+    /// </summary>
+    enum InputStateButtons
+    {
+        N, A, B
+    }
+}

@@ -1,0 +1,180 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
+using SkinningSample;
+using SkinningSample.GamePlay.Disc;
+using SkinningSample.Input;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Throws (issue 5): straight, curved and super shots, and a super shot sent online.
+    /// </summary>
+    [Collection("Game")]
+    public class ShotsTests
+    {
+        const float Frame = 1000f / 60;
+        readonly GameFixture game;
+
+        public ShotsTests(GameFixture game)
+        {
+            this.game = game;
+        }
+
+        /// <summary>
+        /// MonoGame's list of held keys, which Keyboard.GetState reads; the tests pump no window
+        /// events, so what is put there stays held.
+        /// </summary>
+        static List<Keys> HeldKeys
+        {
+            get { return (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
+        }
+
+        /// <summary>
+        /// Player one's tio against ogro, both on their marks, with the disc in tio's hand.
+        /// </summary>
+        static Character TioHoldingDisc()
+        {
+            Character tio = new Character("tio", 0);
+            tio.assignHumanController(PlayerIndex.One);
+            GameManager.Instance.players = new[] { tio, new Character("ogro", 1) };
+            Disc.Instance.reset();
+            Disc.Instance.attachTo(tio);
+            return tio;
+        }
+
+        /// <summary>
+        /// One input frame of the character with just these keys held.
+        /// </summary>
+        static void Input(Character c, params Keys[] keys)
+        {
+            HeldKeys.Clear();
+            HeldKeys.AddRange(keys);
+            c.inputManager.processInput(Frame);
+            HeldKeys.Clear();
+        }
+
+        [Fact]
+        public void StickThrowBouncesOffTheWallWithYReflected()
+        {
+            game.Run(() =>
+            {
+                Character ogro = new Character("ogro", 1);
+                // forward and down on player 1's stick: towards -X and +Z on the court
+                DiscTrajectory t = new LinearTrajectory(new Vector2(0.6f, -0.8f), ogro, true);
+                float wall = GameManager.Instance.stadiumMaxY - GameManager.Instance.discRadius;
+                float speed = ogro.shootSpeed;
+                float toWall = (wall - 5.21f) / (0.8f * speed);
+                t.simulate(toWall + 50);
+                Assert.Equal(wall, t.currentPosition.Y, 2);
+                Assert.Equal(-0.8f, t.currentDirection.Y, 3);
+                t.simulate(100);
+                Assert.Equal(61.56f - 0.6f * speed * (toWall + 150), t.currentPosition.X, 2);
+                Assert.Equal(wall - 0.8f * speed * 100, t.currentPosition.Y, 2);
+            });
+        }
+
+        [Fact]
+        public void QuarterCircleCurvesTheThrowAndOtherMotionsThrowStraight()
+        {
+            game.Run(() =>
+            {
+                Character tio = TioHoldingDisc();
+                Input(tio, Keys.Down);
+                Input(tio, Keys.Down, Keys.Right);
+                Input(tio, Keys.Right);
+                Input(tio, Keys.Right, Keys.Space);
+                DiscTrajectory curve = Disc.Instance.trajectory;
+                Assert.IsType<CircularTrajectory>(curve);
+                // the stick turned anticlockwise from below, so the disc bends up the stick (court -Z)
+                curve.update(400);
+                Assert.True(curve.currentPosition.Y < tio.Position2D.Y - 10);
+
+                Disc.Instance.attachTo(tio);
+                Input(tio, Keys.Down);
+                Input(tio, Keys.Right);
+                Input(tio, Keys.Right, Keys.Space);
+                Assert.IsType<LinearTrajectory>(Disc.Instance.trajectory);
+            });
+        }
+
+        /// <summary>
+        /// Holds the key for some frames, then lets it go for one; the recorder runs as one of the
+        /// game's components.
+        /// </summary>
+        void Press(Keys key, int frames)
+        {
+            for (int i = 0; i <= frames; i++)
+            {
+                HeldKeys.Clear();
+                if (i < frames)
+                    HeldKeys.Add(key);
+                foreach (IndependentInputRecorder r in game.Game.Components.OfType<IndependentInputRecorder>().ToList())
+                    r.Update(new GameTime());
+            }
+        }
+
+        [Fact]
+        public void SixPressesWhileCastingThrowTheCharactersOwnSuperShot()
+        {
+            game.Run(() =>
+            {
+                Character tio = TioHoldingDisc();
+                tio.castSuperShot();
+                Press(Keys.Space, 10); // held down: one press
+                for (int i = 0; i < 4; i++)
+                    Press(Keys.Space, 1);
+                Assert.False(tio.checkSuperShot());
+
+                tio.castSuperShot();
+                for (int i = 0; i < 6; i++)
+                    Press(Keys.Space, 1);
+                Assert.True(tio.checkSuperShot());
+                tio.superShot();
+                Assert.IsType<SpanishSuperShotTrajectory>(Disc.Instance.trajectory);
+                IndependentInputRecorder.Instance.finished = true;
+                Press(Keys.Space, 0);
+            });
+        }
+
+        [Fact]
+        public void GermanShotReceivedOnlineFliesTheSenderPathMirrored()
+        {
+            game.Run(() =>
+            {
+                NetworkSession host = NetworkSession.Create(NetworkSessionType.PlayerMatch, new[] { new SignedInGamer("Sender", true, true) }, 2, 0, null);
+                AvailableNetworkSessionCollection found = NetworkSession.Find(NetworkSessionType.PlayerMatch, 1, null);
+                NetworkSession peer = NetworkSession.Join(found[found.Count - 1], new[] { new SignedInGamer("Receiver", true, true) });
+
+                DiscTrajectory sent = new GermanSuperShotTrajectory(new Vector2(-61.56f, 5.21f), new Vector2(1, 0), 0.1875f, 1234, true);
+                PacketWriter writer = new PacketWriter();
+                sent.sendOverNetwork(writer);
+                host.LocalGamers[0].SendData(writer, SendDataOptions.Reliable);
+                PacketReader reader = new PacketReader();
+                NetworkGamer sender;
+                peer.LocalGamers[0].ReceiveData(reader, out sender);
+                peer.Dispose();
+                host.Dispose();
+
+                // as NetworkManager.readShotPackage reads a shot
+                Assert.Equal(ShotTypes.German, (ShotTypes)reader.ReadByte());
+                Vector2 shotPos = reader.ReadVector2();
+                DiscTrajectory received = GermanSuperShotTrajectory.receiveFromNetwork(shotPos, reader);
+
+                for (int i = 0; i < 150; i++)
+                {
+                    sent.simulate(Frame);
+                    received.simulate(Frame);
+                    Assert.Equal(-sent.currentPosition.X, received.currentPosition.X, 2);
+                    Assert.Equal(sent.currentPosition.Y, received.currentPosition.Y, 2);
+                }
+                Assert.NotEqual(new Vector2(1, 0), sent.currentDirection);
+            });
+        }
+    }
+}
