@@ -360,13 +360,12 @@ namespace Particle3DSample.Network
                 networkSession.Dispose();
             }
 
-            // Deactivation aborts the loop thread. The loop also exits on its own because it
-            // checks active.
+            // Deactivation lets go of the loop thread, which exits on its own because it checks
+            // active and that it is still t.
             if (!act)
             {
                 //end main loop
-                if (t != null)
-                    t.Abort();
+                t = null;
 
                 return;
             }
@@ -482,14 +481,12 @@ namespace Particle3DSample.Network
         bool autoLoopRunning = false;
 
         /// <summary>
-        /// Only one loop thread runs at a time; a running one is aborted before its replacement
-        /// starts.
+        /// Only one loop thread runs at a time; a running one ends once its replacement takes its
+        /// place in t.
         /// </summary>
         public void autoUpdate()
         {
-            //if the process was running, end it first
-            if (autoLoopRunning)
-                t.Abort();
+            //if the process was running, it ends when it sees it is no longer t
 
             //run the main loop
             t = new Thread(() => { autoLoop(); });
@@ -503,9 +500,9 @@ namespace Particle3DSample.Network
 
             int r = 0;
             int z = 0;
-            // active is polled without synchronization; setting it to false ends the loop after
-            // the current tick.
-            while (active == true)
+            // active is polled without synchronization; setting it to false, or replacing t, ends
+            // the loop after the current tick.
+            while (active == true && t == Thread.CurrentThread)
             {
                 autoLoopRunning = true;
                 System.Threading.Thread.Sleep(20);
