@@ -38,7 +38,7 @@ namespace SkinningSample.GamePlay
         }
         private Vector2 currentOrientation
         {
-            get { return controlled.direction2D; }
+            get { return new Vector2(controlled.direction2D.X, -controlled.direction2D.Y); } // Y up, as changeDirection takes goalOrientation
         }
 
         Character controlled;
