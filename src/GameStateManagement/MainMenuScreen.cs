@@ -180,6 +180,7 @@ namespace GameStateManagement
         {
             // The flag is set before the character selection screen is constructed.
             CharacterSelectionScreen.startNetwork = true;
+            GameManager.controllingPlayer = e.PlayerIndex;
             ScreenManager.AddScreen(new CharacterSelectionScreen("Character Selection"), e.PlayerIndex);
         }
 
@@ -195,7 +196,7 @@ namespace GameStateManagement
                 {
                     // Guide errors, such as the guide already being open, are ignored and the menu
                     // stays as it is.
-                    Guide.ShowMarketplace((PlayerIndex)ControllingPlayer);
+                    Guide.ShowMarketplace(e.PlayerIndex);
                 }
                 catch (Exception)
                 {
