@@ -801,7 +801,7 @@ namespace SkinningSample
                 !clipPlayer.unStopable && 
                 (animationState != currentState))
             {
-                if ( currentState != PlayerState.CastingSuperShot)
+                if ( currentState != PlayerState.CastingSuperShot && animationState == PlayerState.CastingSuperShot)
                     IndependentInputRecorder.Instance.finished = true;
 
                 if (currentState == PlayerState.Shooting)
@@ -1085,6 +1085,8 @@ namespace SkinningSample
                 currentState = PlayerState.Rest;
                 animationState = PlayerState.Rest;
             }
+            if (animationState == PlayerState.CastingSuperShot)
+                currentState = PlayerState.Rest;
         }
 
         public bool isBumping()

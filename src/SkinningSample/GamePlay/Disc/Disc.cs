@@ -135,6 +135,7 @@ namespace SkinningSample.GamePlay.Disc
             // and checkCatch rely on knowing the thrower.
             justThrownBy = attachedTo;
             beingReceived = false;
+            bumping = false;
             beingShot = blend;
             // Counts down from 300 ms in update, where the hand-to-flight blend runs while
             // beingShot is set.
@@ -344,7 +345,7 @@ namespace SkinningSample.GamePlay.Disc
 
         public void checkCatch(Character[] players)
         {
-            if (!attached && !beingReceived)
+            if (!attached && !beingReceived && !beingReceivedForSuperShot)
             {
                 // Only the first two players are checked, so players needs at least two entries.
                 // Distance is measured in the XZ plane only.
