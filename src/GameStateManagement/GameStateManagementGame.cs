@@ -52,7 +52,7 @@ namespace GameStateManagement
             particleManager.LoadContent();
             NetworkGameStarter.instance = new NetworkGameStarter();
             NetworkManager.construct();
-            AudioManager.initialize(Content);
+            AudioManager.getInstance().initialize(Content);
 
             screenManager.AddScreen(new BackgroundScreen(), null);
             screenManager.AddScreen(new MainMenuScreen(), null);
