@@ -9,7 +9,12 @@ namespace GameStateManagement
     {
         /// <param name="wasOnline">true after an online match, which the title then names</param>
         public EndGameMenuScreen(bool wasOnline)
-            : base(wasOnline ? "Online match over" : "Match over")
+            : this(wasOnline ? "Online match over" : "Match over")
+        {
+        }
+
+        protected EndGameMenuScreen(string title)
+            : base(title)
         {
             IsPopup = true;
 
