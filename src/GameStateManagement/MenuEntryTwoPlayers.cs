@@ -1,13 +1,10 @@
 namespace GameStateManagement
 {
     /// <summary>
-    /// A menu entry that either of two players can pick; its text marks who picked it, while
-    /// originalText keeps the plain name.
+    /// A menu entry that either of two players can pick; originalText keeps the plain name.
     /// </summary>
     public class MenuEntryTwoPlayers : MenuEntry
     {
-        bool selectedByP1, selectedByP2;
-
         public MenuEntryTwoPlayers(string text)
             : base(text)
         {
@@ -16,21 +13,8 @@ namespace GameStateManagement
 
         public string originalText { get; private set; }
 
-        public bool isSelectedByP1
-        {
-            get { return selectedByP1; }
-            set { selectedByP1 = value; SetText(); }
-        }
+        public bool isSelectedByP1 { get; set; }
 
-        public bool isSelectedByP2
-        {
-            get { return selectedByP2; }
-            set { selectedByP2 = value; SetText(); }
-        }
-
-        void SetText()
-        {
-            Text = originalText + (selectedByP1 ? " (P1)" : "") + (selectedByP2 ? " (P2)" : "");
-        }
+        public bool isSelectedByP2 { get; set; }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -23,9 +22,6 @@ namespace SkinningSample
         AudioManager()
         {
             listener = new AudioListener();
-            listener.Position = Vector3.Zero;
-            listener.Forward = Vector3.Forward;
-            listener.Up = Vector3.Up;
         }
 
         public static AudioManager getInstance()

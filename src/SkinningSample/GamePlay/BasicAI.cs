@@ -38,7 +38,8 @@ namespace SkinningSample.GamePlay
         }
         private Vector2 currentOrientation
         {
-            get { return new Vector2(controlled.direction2D.X, -controlled.direction2D.Y); } // Y up, as changeDirection takes goalOrientation
+            // Y up, as changeDirection takes goalOrientation
+            get { return new Vector2(controlled.direction2D.X, -controlled.direction2D.Y); }
         }
 
         Character controlled;

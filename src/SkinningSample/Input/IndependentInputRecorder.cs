@@ -11,7 +11,7 @@ namespace SkinningSample.Input
     /// </summary>
     class IndependentInputRecorder : GameComponent
     {
-        private static readonly IndependentInputRecorder instance = new IndependentInputRecorder(ScreenManager.instance.Game);
+        private static IndependentInputRecorder instance;
 
         /// <summary>
         /// the key CharacterInputManager reads as A for the keyboard, which belongs to PlayerIndex.One
@@ -30,7 +30,12 @@ namespace SkinningSample.Input
 
         public static IndependentInputRecorder Instance
         {
-            get { return instance; }
+            get
+            {
+                if (instance == null)
+                    instance = new IndependentInputRecorder(ScreenManager.instance.Game);
+                return instance;
+            }
         }
 
         /// <summary>

@@ -116,7 +116,7 @@ namespace SkinningSample.Network
         void stay()
         {
             goalPosition = controlled.Position2D;
-            goalDirection = controlled.direction2D;
+            goalDirection = new Vector2(controlled.direction2D.X, -controlled.direction2D.Y);
             controlled.basicController.goTo(goalPosition, goalDirection);
         }
     }
