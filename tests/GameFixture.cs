@@ -5,7 +5,9 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using GameStateManagement;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Particle3DSample.Network;
+using SkinningSample;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -22,6 +24,11 @@ namespace Tests
         readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         TimeSpan total;
         internal GameStateManagementGame Game;
+        /// <summary>
+        /// The screens on show after the first frame, as Main starts the game.
+        /// </summary>
+        internal GameScreen[] StartScreens;
+        internal bool StartMusicPlaying;
 
         internal ScreenManager Screens { get { return ScreenManager.instance; } }
 
@@ -38,6 +45,9 @@ namespace Tests
             {
                 Game = new GameStateManagementGame();
                 Game.RunOneFrame();
+                StartScreens = Screens.GetScreens();
+                SoundEffectInstance music = AudioManager.getInstance().menuMusic;
+                StartMusicPlaying = music != null && music.State == SoundState.Playing;
             });
         }
 

@@ -1,5 +1,9 @@
 using System.Linq;
 using GameStateManagement;
+using Particle3DSample;
+using Particle3DSample.Network;
+using SkinningSample.Graphics;
+using SkinningSample.Network;
 using Xunit;
 
 namespace Tests
@@ -14,16 +18,24 @@ namespace Tests
             this.game = game;
         }
 
+        /// <summary>
+        /// The game as Main starts it: what the fixture saw after its first frame, and the
+        /// singletons that loading created.
+        /// </summary>
         [Fact]
-        public void StartShowsMainMenuOverBackground()
+        public void StartShowsMainMenuOverBackgroundWithMusicAndTheSharedManagers()
         {
             game.Run(() =>
             {
-                game.Reset();
-                GameScreen[] screens = game.Screens.GetScreens();
+                GameScreen[] screens = game.StartScreens;
+                Assert.Equal(2, screens.Length);
                 Assert.IsType<BackgroundScreen>(screens[0]);
-                Assert.IsType<MainMenuScreen>(screens.Last());
-                Assert.True(screens.Last().IsActive);
+                Assert.IsType<MainMenuScreen>(screens[1]);
+                Assert.True(game.StartMusicPlaying);
+                Assert.Same(game.Game.GraphicsDevice, GraphicsManager.Instance.device);
+                Assert.Same(game.Game.Content, ParticleManager.instance.Content);
+                Assert.NotNull(NetworkGameStarter.instance);
+                Assert.NotNull(NetworkManager.instance);
             });
         }
     }

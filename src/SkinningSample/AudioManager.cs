@@ -14,7 +14,7 @@ namespace SkinningSample
         static AudioManager instance;
 
         ContentManager content;
-        SoundEffectInstance menuMusic;
+        internal SoundEffectInstance menuMusic;
         AudioListener listener;
         // Sounds still playing are kept here so they are not collected before they end.
         List<SoundEffectInstance> playing = new List<SoundEffectInstance>();
