@@ -169,6 +169,7 @@ namespace Tests
                 gm.launchDisc(tio, t);
                 Assert.Same(t, Disc.Instance.trajectory);
                 Assert.False(tio.holding_disc);
+                Assert.Equal(PlayerState.Shooting, tio.currentState);
                 Assert.Same(ogro, gm.nextReceiver);
                 gm.launchDisc(tio, new LinearTrajectory(tio.initialDirection, tio, false));
                 Assert.Same(t, Disc.Instance.trajectory);
@@ -210,6 +211,30 @@ namespace Tests
                 Assert.Equal(new[] { 2, 0 }, gm.scores);
                 Assert.True(Vector2.Distance(last, marker) < 1);
                 IndependentInputRecorder.Instance.finished = true;
+            });
+        }
+
+        [Fact]
+        public void RoundEndingDuringACastStartsTheNextWithBothFreeOnTheirMarks()
+        {
+            game.Run(() =>
+            {
+                SkinningSampleGame.Instance.LoadContent(new ContentManager(game.Game.Services, "Content"));
+                GameManager gm = InPlay();
+                Character ogro = gm.players[1];
+                ogro.Position2D = new Vector2(30, -20);
+                ogro.castSuperShot();
+                Assert.Equal(PlayerState.CastingSuperShot, ogro.currentState);
+
+                gm.roundTime = 1;
+                SkinningSampleGame.Instance.Update(Step);
+                Assert.Equal(GameState.endingRound, gm.currentState);
+                while (gm.currentState != GameState.inPlay)
+                    SkinningSampleGame.Instance.Update(Step);
+                Assert.NotEqual(PlayerState.CastingSuperShot, ogro.currentState);
+                Assert.True(IndependentInputRecorder.Instance.finished);
+                foreach (Character p in gm.players)
+                    Assert.True(Vector2.Distance(p.Position2D, p.initialPosition) < 1);
             });
         }
 

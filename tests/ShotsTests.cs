@@ -30,7 +30,7 @@ namespace Tests
         /// MonoGame's list of held keys, which Keyboard.GetState reads; the tests pump no window
         /// events, so what is put there stays held.
         /// </summary>
-        static List<Keys> HeldKeys
+        internal static List<Keys> HeldKeys
         {
             get { return (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
         }
@@ -66,16 +66,41 @@ namespace Tests
             {
                 Character ogro = new Character("ogro", 1);
                 // forward and down on player 1's stick: towards -X and +Z on the court
-                DiscTrajectory t = new LinearTrajectory(new Vector2(0.6f, -0.8f), ogro, true);
+                DiscTrajectory t = new LinearTrajectory(new Vector2(0.8f, -0.6f), ogro, true);
                 float wall = GameManager.Instance.stadiumMaxY - GameManager.Instance.discRadius;
                 float speed = ogro.shootSpeed;
-                float toWall = (wall - 5.21f) / (0.8f * speed);
+                float toWall = (wall - 5.21f) / (0.6f * speed);
                 t.simulate(toWall + 50);
                 Assert.Equal(wall, t.currentPosition.Y, 2);
-                Assert.Equal(-0.8f, t.currentDirection.Y, 3);
+                Assert.Equal(-0.6f, t.currentDirection.Y, 3);
                 t.simulate(100);
-                Assert.Equal(61.56f - 0.6f * speed * (toWall + 150), t.currentPosition.X, 2);
-                Assert.Equal(wall - 0.8f * speed * 100, t.currentPosition.Y, 2);
+                Assert.Equal(61.56f - 0.8f * speed * (toWall + 150), t.currentPosition.X, 2);
+                Assert.Equal(wall - 0.6f * speed * 100, t.currentPosition.Y, 2);
+            });
+        }
+
+        /// <summary>
+        /// Up, down or back with Space: the disc still goes to the opponent's side, keeping the
+        /// stick's up or down.
+        /// </summary>
+        [Fact]
+        public void AimedThrowAlwaysGoesTowardTheOpponent()
+        {
+            game.Run(() =>
+            {
+                Character tio = TioHoldingDisc();
+                float diagonal = (float)System.Math.Sqrt(0.5);
+                Keys[] aims = { Keys.Up, Keys.Left, Keys.Down };
+                Vector2[] directions = { new Vector2(diagonal, -diagonal), new Vector2(1, 0), new Vector2(diagonal, diagonal) };
+                for (int i = 0; i < aims.Length; i++)
+                {
+                    Disc.Instance.attachTo(tio);
+                    Input(tio, aims[i], Keys.Space);
+                    DiscTrajectory thrown = Disc.Instance.trajectory;
+                    Assert.IsType<LinearTrajectory>(thrown);
+                    Assert.Equal(directions[i].X, thrown.initialDirection.X, 3);
+                    Assert.Equal(directions[i].Y, thrown.initialDirection.Y, 3);
+                }
             });
         }
 
@@ -139,6 +164,48 @@ namespace Tests
                 Assert.IsType<SpanishSuperShotTrajectory>(Disc.Instance.trajectory);
                 IndependentInputRecorder.Instance.finished = true;
                 Press(Keys.Space, 0);
+            });
+        }
+
+        /// <summary>
+        /// Tio casts at the marker of a bump and presses six times; Space held while the disc
+        /// comes down into his hands throws no normal shot: the catch throws his super shot.
+        /// </summary>
+        [Fact]
+        public void SpaceDuringTheSuperShotCatchThrowsNoNormalShot()
+        {
+            game.Run(() =>
+            {
+                GameTime step = new GameTime(System.TimeSpan.Zero, System.TimeSpan.FromMilliseconds(16));
+                SkinningSampleGame.Instance.LoadContent(new Microsoft.Xna.Framework.Content.ContentManager(game.Game.Services, "Content"));
+                Character tio = TioHoldingDisc();
+                Character ogro = GameManager.Instance.players[1];
+                ogro.assignHumanController(PlayerIndex.Two);
+                GameManager gm = GameManager.Instance;
+                gm.initialize();
+                gm.changeState(GameState.startingRound);
+                gm.changeState(GameState.inPlay);
+                Disc.Instance.attachTo(ogro);
+                tio.holding_disc = false;
+                gm.launchDisc(ogro, new LinearTrajectory(tio.Position2D + new Vector2(40, 0), new Vector2(-1, 0), 0.1f));
+                while (!Disc.Instance.bumping)
+                {
+                    Disc.Instance.update(step);
+                    tio.animationState = PlayerState.BumpingDisc;
+                    gm.update(step);
+                }
+                tio.currentState = PlayerState.Rest;
+                tio.Position2D = DiscLandingMarker.Instance.position;
+                gm.update(step);
+                Assert.Equal(PlayerState.CastingSuperShot, tio.currentState);
+                for (int i = 0; i < 6; i++)
+                    Press(Keys.Space, 1);
+
+                HeldKeys.Add(Keys.Space);
+                while (Disc.Instance.trajectory is LinearTrajectory && gm.currentState == GameState.inPlay)
+                    SkinningSampleGame.Instance.Update(step);
+                HeldKeys.Clear();
+                Assert.IsType<SpanishSuperShotTrajectory>(Disc.Instance.trajectory);
             });
         }
 

@@ -1085,8 +1085,6 @@ namespace SkinningSample
                 currentState = PlayerState.Rest;
                 animationState = PlayerState.Rest;
             }
-            if (animationState == PlayerState.CastingSuperShot)
-                currentState = PlayerState.Rest;
         }
 
         public bool isBumping()

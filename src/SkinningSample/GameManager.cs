@@ -237,13 +237,18 @@ namespace SkinningSample
         }
 
         /// <summary>
-        /// Throws the disc when the character holds it; called on every frame A is down.
+        /// Throws the disc when the character holds it; called on every frame A is down. A local
+        /// throw waits until the disc is out of its bump and of a super-shot catch; the peer's
+        /// throw has already happened on his side.
         /// </summary>
         public void launchDisc(Character c, DiscTrajectory t)
         {
             Disc disc = Disc.Instance;
             if (t == null || disc.attachedTo != c || !(c.holding_disc || disc.attached))
                 return;
+            if (!c.remotelyControlled && (disc.bumping || disc.beingReceivedForSuperShot))
+                return;
+            c.setState(PlayerState.Shooting);
             c.registerShot(t.initialDirection);
             disc.launch(t, true);
             nextReceiver = (c == players[0]) ? players[1] : players[0];
@@ -318,7 +323,7 @@ namespace SkinningSample
         }
 
         /// <summary>
-        /// Takes the disc out of play and walks both characters back to their marks.
+        /// Takes the disc out of play and walks both characters back to their marks; a cast ends.
         /// </summary>
         void resetField()
         {
@@ -332,6 +337,8 @@ namespace SkinningSample
             {
                 p.holding_disc = false;
                 p.active = false;
+                if (p.currentState == PlayerState.CastingSuperShot)
+                    p.currentState = PlayerState.Rest;
                 p.returnToStartingPosition();
             }
         }

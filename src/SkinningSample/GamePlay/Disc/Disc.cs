@@ -345,7 +345,7 @@ namespace SkinningSample.GamePlay.Disc
 
         public void checkCatch(Character[] players)
         {
-            if (!attached && !beingReceived && !beingReceivedForSuperShot)
+            if (!attached && !beingReceived)
             {
                 // Only the first two players are checked, so players needs at least two entries.
                 // Distance is measured in the XZ plane only.

@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Net;
 
@@ -23,11 +24,14 @@ namespace SkinningSample.GamePlay.Disc
         /// A throw from the thrower's position at his shootSpeed. With stickDirection the
         /// direction is the stick's, player-relative with Y up, and is turned into court
         /// coordinates as CircularTrajectory does for curves; otherwise it is a court direction.
+        /// An aimed throw keeps the stick's up/down part but always goes forward, at least as much
+        /// as to the side.
         /// </summary>
         public LinearTrajectory(Vector2 direction, Character thrower, bool stickDirection)
         {
             if (stickDirection)
             {
+                direction.X = Math.Max(Math.Abs(direction.X), Math.Abs(direction.Y));
                 direction.Y = -direction.Y; //invert the Up/Down
                 if (thrower.playerNumber == 1)
                 {
