@@ -242,15 +242,158 @@ namespace Tests
             }));
         }
 
+        /// <summary>
+        /// The peer's packet, in its own coordinates: a type, the timing header, then the fields.
+        /// </summary>
+        static void SendTimed(Peer peer, PackageTypes type, Vector2 position, bool? onFire = null)
+        {
+            peer.writer.Write((byte)type);
+            peer.writer.Write(0f);
+            peer.writer.Write(0f);
+            peer.writer.Write(position);
+            if (onFire.HasValue)
+                peer.writer.Write(onFire.Value);
+            peer.Me.SendData(peer.writer, SendDataOptions.InOrder);
+        }
+
+        static void SendShot(Peer peer, DiscTrajectory shot)
+        {
+            peer.writer.Write((byte)PackageTypes.Shot);
+            shot.sendOverNetwork(peer.writer);
+            peer.Me.SendData(peer.writer, SendDataOptions.Reliable);
+        }
+
+        /// <summary>
+        /// The peer leaves in the frame the player starts a roll: that frame sends nothing, and
+        /// the match ends in ConnectionLostScreen.
+        /// </summary>
         [Fact]
         public void PeerLeavingMatchShowsConnectionLost()
         {
             game.Run(() => Online(peer =>
             {
                 StartMatch(peer);
+                peer.SendState(PackageTypes.ReturnToPlay);
+                Until(() => GameManager.Instance.currentState == GameState.inPlay, () => { });
+                peer.session.Dispose();
+                ShotsTests.HeldKeys.AddRange(new[] { Keys.Right, Keys.Space });
+                try
+                {
+                    Until(() => game.Top<ConnectionLostScreen>() != null, () => { });
+                }
+                finally
+                {
+                    ShotsTests.HeldKeys.Clear();
+                }
+                Assert.False(GameManager.Instance.isNetworkGame);
+                Assert.Null(NetworkManager.instance.networkSession);
+                Assert.Equal(0, NetworkManager.instance.packetWriter.BaseStream.Length);
+                Assert.NotEqual(PlayerState.Rolling, GameManager.Instance.players[0].currentState);
+            }));
+        }
+
+        [Fact]
+        public void PeerLeavingDuringLoadingShowsConnectionLost()
+        {
+            game.Run(() => Online(peer =>
+            {
+                Pad.Set(Pad.LB, true);
+                Until(() => peer.gameAccepted, peer.Handshake);
+                Pad.Set(Pad.LB, false);
+                Until(() => CharacterSelectionScreen.OnlineGame, peer.Handshake);
+                CharacterSelectionScreen.instance.HandleInput(Press(Keys.Enter));
+                Until(() => game.Top<LoadingScreen>() != null, peer.Handshake);
                 peer.session.Dispose();
                 Until(() => game.Top<ConnectionLostScreen>() != null, () => { });
                 Assert.False(GameManager.Instance.isNetworkGame);
+                Assert.False(NetworkGameStarter.active);
+            }));
+        }
+
+        /// <summary>
+        /// The peer bumps and casts on fire, after a super shot of the player's own: the remote
+        /// character catches the disc, and its super shot is the one the peer's packet brings.
+        /// </summary>
+        [Fact]
+        public void RemoteSuperShotCatchWaitsForThePeersShot()
+        {
+            game.Run(() => Online(peer =>
+            {
+                StartMatch(peer);
+                Character remote = GameManager.Instance.players[1];
+                peer.SendState(PackageTypes.ReturnToPlay);
+                Until(() => GameManager.Instance.currentState == GameState.inPlay, () => { });
+                NetworkManager.instance.burning = true;
+                Character player = GameManager.Instance.players[0];
+                Disc.Instance.attachTo(player);
+                GameManager.Instance.launchDisc(player, new LinearTrajectory(player.initialDirection, player, false));
+
+                peer.writer.Write((byte)PackageTypes.DiscBump);
+                peer.writer.Write(new Vector2(-50, 10));
+                peer.writer.Write(new Vector2(-40, 5));
+                peer.Me.SendData(peer.writer, SendDataOptions.Reliable);
+                Until(() => remote.holding_disc && Disc.Instance.attached, () => SendTimed(peer, PackageTypes.OnCastPosition, new Vector2(-40, 5), true));
+
+                SendShot(peer, new GermanSuperShotTrajectory(new Vector2(-40, 5), new Vector2(1, 0), 0.1875f, 1234, true));
+                Until(() => Disc.Instance.justThrownBy == remote, peer.Receive);
+                Assert.IsType<GermanSuperShotTrajectory>(Disc.Instance.trajectory);
+            }));
+        }
+
+        /// <summary>
+        /// The peer's cast failed and the point was scored: its repeated cast packets do not pin
+        /// its character at the old cast spot again.
+        /// </summary>
+        [Fact]
+        public void RepeatedCastPacketsCastOnce()
+        {
+            game.Run(() => Online(peer =>
+            {
+                StartMatch(peer);
+                Character remote = GameManager.Instance.players[1];
+                peer.SendState(PackageTypes.ReturnToPlay);
+                Until(() => GameManager.Instance.currentState == GameState.inPlay, () => { });
+                Until(() => remote.currentState == PlayerState.CastingSuperShot, () => SendTimed(peer, PackageTypes.OnCastPosition, new Vector2(-40, 5), false));
+                GameManager.Instance.score(1, 2);
+                SendTimed(peer, PackageTypes.OnCastPosition, new Vector2(-40, 5), false);
+                game.Frames(5);
+                Assert.NotEqual(PlayerState.CastingSuperShot, remote.currentState);
+            }));
+        }
+
+        /// <summary>
+        /// After a match in which the peer threw, a second match against a new peer: the peer's
+        /// serve still reaches its character.
+        /// </summary>
+        [Fact]
+        public void SecondOnlineMatchStartsFromClearedState()
+        {
+            game.Run(() => Online(first =>
+            {
+                StartMatch(first);
+                first.SendState(PackageTypes.ReturnToPlay);
+                SendShot(first, new LinearTrajectory(new Vector2(-40, 10), new Vector2(1, 0), 0.1f));
+                Until(() => Disc.Instance.justThrownBy == GameManager.Instance.players[1], first.Receive);
+                GameManager.Instance.currentState = GameState.leavingGameScreen;
+                Until(() => game.Top<EndGameMenuScreen>() != null, () => { });
+                first.session.Dispose();
+
+                Peer second = new Peer();
+                try
+                {
+                    game.Top<EndGameMenuScreen>().HandleInput(Press(Keys.Enter));
+                    Until(() => game.Top<MainMenuScreen>() != null, () => { });
+                    game.Top<MainMenuScreen>().HandleInput(Press(Keys.Enter));
+                    Until(() => second.joins == 1, second.Receive);
+                    StartMatch(second);
+                    Character remote = GameManager.Instance.players[1];
+                    second.SendState(PackageTypes.ReturnToPlay);
+                    Until(() => Disc.Instance.attachedTo == remote, () => SendTimed(second, PackageTypes.HoldingDisc, new Vector2(-61.56f, 5.21f)));
+                }
+                finally
+                {
+                    second.session.Dispose();
+                }
             }));
         }
 

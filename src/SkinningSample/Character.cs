@@ -1096,15 +1096,12 @@ namespace SkinningSample
         {
             bool ret = false;
 
-            // Local humans read the super shot from input and remote players from the network
-            // flag. AI characters always return false here.
+            // Local humans read the super shot from input. A remote player's super shot comes
+            // from the peer's shot packet, through NetworkCharacterController.launchDisc. AI
+            // characters always return false here.
             if (remotelyControlled == false && AIControlled == false)
             {
                 ret = inputManager.SuperShot();
-            }
-            else if (remotelyControlled == true)
-            {
-                ret = NetworkManager.instance.burning;
             }
 
             return ret;

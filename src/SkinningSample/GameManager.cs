@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
+using Particle3DSample.Network;
 using SkinningSample.GamePlay.Disc;
 using SkinningSample.Network;
 
@@ -106,8 +107,15 @@ namespace SkinningSample
             stateTime = 0;
         }
 
+        /// <summary>
+        /// From here on only the match pumps the session, so matchmaking's loop is ended first;
+        /// the peer leaving, even during the loading screen, then ends in ConnectionLostScreen.
+        /// </summary>
         public void startNetworkGame(bool isServer)
         {
+            NetworkGameStarter.active = false;
+            if (NetworkGameStarter.instance.t != null)
+                NetworkGameStarter.instance.t.Join();
             isNetworkGame = true;
             WASonlinegame = true;
             this.isServer = isServer;

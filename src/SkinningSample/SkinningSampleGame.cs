@@ -49,7 +49,12 @@ namespace SkinningSample
         {
             GameManager gm = GameManager.Instance;
             if (gm.isNetworkGame)
+            {
                 NetworkManager.instance.Update(gameTime);
+                // The peer left during that update: nothing more of this frame is sent or played.
+                if (!gm.isNetworkGame)
+                    return;
+            }
 
             foreach (Character p in gm.players)
                 p.update(gameTime);

@@ -305,6 +305,8 @@ namespace GameStateManagement.Screens
             if (OnlineGame) {
                 // The session and its reader and writer are handed from the matchmaking helper to
                 // the in-game network manager before GameplayScreen starts.
+                // Each online match gets a new manager, with nothing of the previous match.
+                NetworkManager.construct();
                 NetworkManager.instance.networkSession= NetworkGameStarter.instance.networkSession;
                 NetworkManager.instance.packetReader = NetworkGameStarter.instance.packetReader;
                 NetworkManager.instance.packetWriter = NetworkGameStarter.instance.packetWriter;

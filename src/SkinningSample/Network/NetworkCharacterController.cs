@@ -23,6 +23,10 @@ namespace SkinningSample.Network
         Vector2 rollFrom;
         Vector2 rollDirection;
 
+        // The sender repeats its cast position until its next action, so the last cast is kept
+        // to cast only once for each.
+        Vector2 castPosition;
+
         public NetworkCharacterController(Character controlled)
         {
             this.controlled = controlled;
@@ -100,14 +104,17 @@ namespace SkinningSample.Network
         }
 
         /// <summary>
-        /// The remote player casts a super shot standing at position.
+        /// The remote player casts a super shot standing at position, once per cast.
         /// </summary>
         public void castSuperShot(Vector2 position)
         {
+            if (position == castPosition)
+                return;
             controlled.Position2D = position;
             stay();
-            if (controlled.currentState != PlayerState.CastingSuperShot)
-                controlled.castSuperShot();
+            controlled.castSuperShot();
+            if (controlled.currentState == PlayerState.CastingSuperShot)
+                castPosition = position;
         }
 
         /// <summary>
