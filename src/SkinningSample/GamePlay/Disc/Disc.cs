@@ -135,6 +135,7 @@ namespace SkinningSample.GamePlay.Disc
             // and checkCatch rely on knowing the thrower.
             justThrownBy = attachedTo;
             beingReceived = false;
+            // Only the peer's throw can come while this side still plays the bump.
             bumping = false;
             beingShot = blend;
             // Counts down from 300 ms in update, where the hand-to-flight blend runs while
