@@ -200,6 +200,17 @@ namespace Tests
             Until(() => game.Top<GameplayScreen>() != null && game.Top<GameplayScreen>().IsActive, peer.Handshake);
         }
 
+        /// <summary>
+        /// The online match, past the vs sign into play; returns the peer's character.
+        /// </summary>
+        Character StartPlay(Peer peer)
+        {
+            StartMatch(peer);
+            peer.SendState(PackageTypes.ReturnToPlay);
+            Until(() => GameManager.Instance.currentState == GameState.inPlay, () => { });
+            return GameManager.Instance.players[1];
+        }
+
         [Fact]
         public void AcceptedChallengeLoadsOnlineMatchAgainstPeersCharacter()
         {
@@ -272,9 +283,7 @@ namespace Tests
         {
             game.Run(() => Online(peer =>
             {
-                StartMatch(peer);
-                peer.SendState(PackageTypes.ReturnToPlay);
-                Until(() => GameManager.Instance.currentState == GameState.inPlay, () => { });
+                StartPlay(peer);
                 peer.session.Dispose();
                 ShotsTests.HeldKeys.AddRange(new[] { Keys.Right, Keys.Space });
                 try
@@ -319,10 +328,7 @@ namespace Tests
         {
             game.Run(() => Online(peer =>
             {
-                StartMatch(peer);
-                Character remote = GameManager.Instance.players[1];
-                peer.SendState(PackageTypes.ReturnToPlay);
-                Until(() => GameManager.Instance.currentState == GameState.inPlay, () => { });
+                Character remote = StartPlay(peer);
                 NetworkManager.instance.burning = true;
                 Character player = GameManager.Instance.players[0];
                 Disc.Instance.attachTo(player);
@@ -349,10 +355,7 @@ namespace Tests
         {
             game.Run(() => Online(peer =>
             {
-                StartMatch(peer);
-                Character remote = GameManager.Instance.players[1];
-                peer.SendState(PackageTypes.ReturnToPlay);
-                Until(() => GameManager.Instance.currentState == GameState.inPlay, () => { });
+                Character remote = StartPlay(peer);
                 Until(() => remote.currentState == PlayerState.CastingSuperShot, () => SendTimed(peer, PackageTypes.OnCastPosition, new Vector2(-40, 5), false));
                 GameManager.Instance.score(1, 2);
                 SendTimed(peer, PackageTypes.OnCastPosition, new Vector2(-40, 5), false);
@@ -385,9 +388,7 @@ namespace Tests
                     Until(() => game.Top<MainMenuScreen>() != null, () => { });
                     game.Top<MainMenuScreen>().HandleInput(Press(Keys.Enter));
                     Until(() => second.joins == 1, second.Receive);
-                    StartMatch(second);
-                    Character remote = GameManager.Instance.players[1];
-                    second.SendState(PackageTypes.ReturnToPlay);
+                    Character remote = StartPlay(second);
                     Until(() => Disc.Instance.attachedTo == remote, () => SendTimed(second, PackageTypes.HoldingDisc, new Vector2(-61.56f, 5.21f)));
                 }
                 finally
