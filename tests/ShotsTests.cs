@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
@@ -89,7 +91,7 @@ namespace Tests
             game.Run(() =>
             {
                 Character tio = TioHoldingDisc();
-                float diagonal = (float)System.Math.Sqrt(0.5);
+                float diagonal = (float)Math.Sqrt(0.5);
                 Keys[] aims = { Keys.Up, Keys.Left, Keys.Down };
                 Vector2[] directions = { new Vector2(diagonal, -diagonal), new Vector2(1, 0), new Vector2(diagonal, diagonal) };
                 for (int i = 0; i < aims.Length; i++)
@@ -176,8 +178,8 @@ namespace Tests
         {
             game.Run(() =>
             {
-                GameTime step = new GameTime(System.TimeSpan.Zero, System.TimeSpan.FromMilliseconds(16));
-                SkinningSampleGame.Instance.LoadContent(new Microsoft.Xna.Framework.Content.ContentManager(game.Game.Services, "Content"));
+                GameTime step = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
+                SkinningSampleGame.Instance.LoadContent(new ContentManager(game.Game.Services, "Content"));
                 Character tio = TioHoldingDisc();
                 Character ogro = GameManager.Instance.players[1];
                 ogro.assignHumanController(PlayerIndex.Two);
