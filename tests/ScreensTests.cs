@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using GameStateManagement;
 using GameStateManagement.Screens;
@@ -321,6 +322,30 @@ namespace Tests
                 Press(Keys.Escape);
                 game.Frames(31);
                 Assert.IsType<MainMenuScreen>(TopScreen);
+            });
+        }
+
+        /// <summary>
+        /// The load of a character the player has moved past gets the loader's lock last: the
+        /// character shown, and played once selected, stays the highlighted one.
+        /// </summary>
+        [Fact]
+        public void ALateLoadOfACharacterMovedPastKeepsTheHighlightedOne()
+        {
+            game.Run(() =>
+            {
+                game.Reset();
+                Press(Keys.Enter);
+                CharacterSelectionScreen selection = CharacterSelectionScreen.instance;
+                Character[] shown = (Character[])typeof(CharacterSelectionScreen)
+                    .GetField("highlightedChar", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(selection);
+                selection.HandleInput(Input(Keys.Down));
+                Until(() => shown[0] != null && shown[0].name == "tia");
+
+                // the loader thread of the first highlight, tio
+                typeof(CharacterSelectionScreen).GetMethod("LoadCharacter", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(selection, new object[] { 0, 0 });
+                Assert.Equal("tia", shown[0].name);
             });
         }
 

@@ -181,10 +181,9 @@ namespace GameStateManagement.Screens
             GuideButtonTextures = new Texture2D[4];
             GuideButtonTextures[0] = content.Load<Texture2D>("xboxControllerButtonGuideOne");
             GuideButtonTextures[1] = content.Load<Texture2D>("xboxControllerButtonGuideTwo");
-            // Indices 2 and 3 are loaded crosswise, and the array is indexed by the PlayerIndex
-            // value in Draw.
-            GuideButtonTextures[3] = content.Load<Texture2D>("xboxControllerButtonGuideThree");
-            GuideButtonTextures[2] = content.Load<Texture2D>("xboxControllerButtonGuideFour");
+            // The array is indexed by the PlayerIndex value in Draw.
+            GuideButtonTextures[2] = content.Load<Texture2D>("xboxControllerButtonGuideThree");
+            GuideButtonTextures[3] = content.Load<Texture2D>("xboxControllerButtonGuideFour");
             buttonSelectedTextures = new Texture2D[3];
 
             for (int i = 0; i < 3; i++)
@@ -365,7 +364,7 @@ namespace GameStateManagement.Screens
                 //update current character and load character
                 showedCharacter[playerNumber] = highLighted; 
                 // Each change starts a new thread, so several loads for the same player can be
-                // queued on the lock and the last one to finish decides the model shown.
+                // queued on the lock; LoadCharacter skips those no longer highlighted.
                 Thread ls = new Thread(() => { LoadCharacter(highLighted,playerNumber); });
                 ls.Start(); 
             }
@@ -380,6 +379,9 @@ namespace GameStateManagement.Screens
         {
             lock (locker[playerNumber])
             {
+                // A later highlight has queued its own load, which may already have run.
+                if (highLighted != showedCharacter[playerNumber])
+                    return;
                 // Draw skips a player while this flag is false, so it has to be set before the old
                 // character is dropped.
                 isLoaded[playerNumber] = false;
@@ -491,12 +493,15 @@ namespace GameStateManagement.Screens
                 //draws the loaded character
                 if (TransitionAlpha == 255)
                     for (int i = 0; i < numPlayers; i++)
-                        if (isLoaded[i])
+                    {
+                        // Read once, as the loader thread may drop it at any moment. This pass
+                        // does not wait on the loader's lock: a load waits for this thread.
+                        Character shown = highlightedChar[i];
+                        if (isLoaded[i] && shown != null)
                         {
-                            // Drawn without the lock and only checked against isLoaded, unlike the
-                            // shadow-map pass above.
-                            GraphicsManager.Instance.DrawCharacter(highlightedChar[i],"DrawWithShadowMap", WorldCharacters[i] * highlightedChar[i].charTransform);
+                            GraphicsManager.Instance.DrawCharacter(shown,"DrawWithShadowMap", WorldCharacters[i] * shown.charTransform);
                         }
+                    }
 
                 SpriteBatch sb = GraphicsManager.Instance.spriteBatch;
                 sb.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);
@@ -556,6 +561,8 @@ namespace GameStateManagement.Screens
                 if (selectionMade[player])
                 {
                     selectionMade[player] = false;
+                    // The game no longer starts when the pending loads finish.
+                    loadGame = false;
                     if (player == 0)
                         (menuEntries[selectedEntry] as MenuEntryTwoPlayers).isSelectedByP1 = false;
                     else
