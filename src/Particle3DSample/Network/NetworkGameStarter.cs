@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework;
@@ -166,8 +167,8 @@ namespace Particle3DSample.Network
         {
             int gamerIndex = networkSession.AllGamers.IndexOf(e.Gamer);
             // With maxGamers of 2, a count of 2 means the opponent has arrived. The opponent's
-            // gamertag is taken from the joining gamer.
-            if (networkSession.AllGamers.Count == 2)
+            // gamertag is taken from the joining gamer, never from the local one.
+            if (networkSession.AllGamers.Count == 2 && !e.Gamer.IsLocal)
             {
                 connected = true;
 
@@ -301,8 +302,10 @@ namespace Particle3DSample.Network
         }
 
         /// <summary>
-        /// from SkinnedModel.cs line 191
+        /// from SkinnedModel.cs line 191. Synchronized with update, so the loop thread never uses
+        /// a session that is being disposed.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void initialize(bool act)
         {
             // Activation is refused when the player lacks Live sign-in or online privileges,
@@ -358,6 +361,7 @@ namespace Particle3DSample.Network
             if (networkSession != null)
             {
                 networkSession.Dispose();
+                networkSession = null;
             }
 
             // Deactivation lets go of the loop thread, which exits on its own because it checks
@@ -388,9 +392,11 @@ namespace Particle3DSample.Network
 
         #region update functions
         /// <summary>
-        /// from XAGameComponent Network/Game.cs
+        /// from XAGameComponent Network/Game.cs. One tick of the loop thread, synchronized with
+        /// initialize.
         /// </summary>
         /// <param name="gameTime"></param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void update(TimeSpan gameTime)
         {
             if (!active)
@@ -420,6 +426,7 @@ namespace Particle3DSample.Network
                     if (networkSession != null)
                     {
                         networkSession.Dispose();
+                        networkSession = null;
                     }
 
                     remotelyAccepted = false;
@@ -545,6 +552,7 @@ namespace Particle3DSample.Network
                      !Gamer.SignedInGamers[CharacterSelectionScreen.instance.ControllingPlayer.Value].IsSignedInToLive || !Gamer.SignedInGamers[CharacterSelectionScreen.instance.ControllingPlayer.Value].Privileges.AllowOnlineSessions)
             {
                 SessionEndedEventHandler(null, null);
+                return;
             }
 
             if (connected)
