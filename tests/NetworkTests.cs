@@ -347,6 +347,31 @@ namespace Tests
         }
 
         /// <summary>
+        /// In a new game the peer bumps first: the disc comes down on the point the peer sent
+        /// when the bump's time is up.
+        /// </summary>
+        [Fact]
+        public void PeersFirstBumpLandsOnTheSentPointWhenItsTimeIsUp()
+        {
+            game.Run(() => Online(peer =>
+            {
+                // No bump of this side's has come before, as in a game just started.
+                typeof(Disc).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                StartPlay(peer);
+                peer.writer.Write((byte)PackageTypes.DiscBump);
+                peer.writer.Write(new Vector2(-10, 0));
+                peer.writer.Write(new Vector2(-20, -20));
+                peer.Me.SendData(peer.writer, SendDataOptions.Reliable);
+                Until(() => Disc.Instance.bumping, () => { });
+                // 3000 ms of frames, and the one that lands it
+                game.Frames(181);
+                Assert.False(Disc.Instance.bumping);
+                Assert.Equal(20, Disc.Instance.position.X, 0);
+                Assert.Equal(-20, Disc.Instance.position.Z, 0);
+            }));
+        }
+
+        /// <summary>
         /// The peer's cast failed and the point was scored: its repeated cast packets do not pin
         /// its character at the old cast spot again.
         /// </summary>

@@ -211,38 +211,95 @@ namespace Tests
             });
         }
 
+        /// <summary>
+        /// The shot as the peer's NetworkManager.readShotPackage reads it, past its kind and
+        /// position, after it went from one session member to the other.
+        /// </summary>
+        static PacketReader SentOnline(DiscTrajectory sent, ShotTypes kind, out Vector2 shotPos)
+        {
+            NetworkSession host = NetworkSession.Create(NetworkSessionType.PlayerMatch, new[] { new SignedInGamer("Sender", true, true) }, 2, 0, null);
+            AvailableNetworkSessionCollection found = NetworkSession.Find(NetworkSessionType.PlayerMatch, 1, null);
+            NetworkSession peer = NetworkSession.Join(found[found.Count - 1], new[] { new SignedInGamer("Receiver", true, true) });
+            PacketWriter writer = new PacketWriter();
+            sent.sendOverNetwork(writer);
+            host.LocalGamers[0].SendData(writer, SendDataOptions.Reliable);
+            PacketReader reader = new PacketReader();
+            NetworkGamer sender;
+            peer.LocalGamers[0].ReceiveData(reader, out sender);
+            peer.Dispose();
+            host.Dispose();
+            Assert.Equal(kind, (ShotTypes)reader.ReadByte());
+            shotPos = reader.ReadVector2();
+            return reader;
+        }
+
+        /// <summary>
+        /// Both fly side by side: the received one mirrored in X, for the given frames.
+        /// </summary>
+        static void FlyMirrored(DiscTrajectory sent, DiscTrajectory received, int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                sent.simulate(Frame);
+                received.simulate(Frame);
+                Assert.Equal(-sent.currentPosition.X, received.currentPosition.X, 2);
+                Assert.Equal(sent.currentPosition.Y, received.currentPosition.Y, 2);
+            }
+        }
+
         [Fact]
         public void GermanShotReceivedOnlineFliesTheSenderPathMirrored()
         {
             game.Run(() =>
             {
-                NetworkSession host = NetworkSession.Create(NetworkSessionType.PlayerMatch, new[] { new SignedInGamer("Sender", true, true) }, 2, 0, null);
-                AvailableNetworkSessionCollection found = NetworkSession.Find(NetworkSessionType.PlayerMatch, 1, null);
-                NetworkSession peer = NetworkSession.Join(found[found.Count - 1], new[] { new SignedInGamer("Receiver", true, true) });
-
                 DiscTrajectory sent = new GermanSuperShotTrajectory(new Vector2(-61.56f, 5.21f), new Vector2(1, 0), 0.1875f, 1234, true);
-                PacketWriter writer = new PacketWriter();
-                sent.sendOverNetwork(writer);
-                host.LocalGamers[0].SendData(writer, SendDataOptions.Reliable);
-                PacketReader reader = new PacketReader();
-                NetworkGamer sender;
-                peer.LocalGamers[0].ReceiveData(reader, out sender);
-                peer.Dispose();
-                host.Dispose();
+                Vector2 shotPos;
+                PacketReader reader = SentOnline(sent, ShotTypes.German, out shotPos);
+                FlyMirrored(sent, GermanSuperShotTrajectory.receiveFromNetwork(shotPos, reader), 150);
+                Assert.NotEqual(new Vector2(1, 0), sent.currentDirection);
+            });
+        }
 
-                // as NetworkManager.readShotPackage reads a shot
-                Assert.Equal(ShotTypes.German, (ShotTypes)reader.ReadByte());
-                Vector2 shotPos = reader.ReadVector2();
-                DiscTrajectory received = GermanSuperShotTrajectory.receiveFromNetwork(shotPos, reader);
+        /// <summary>
+        /// The vertical super shot reaches the peer as a straight shot along its heading.
+        /// </summary>
+        [Fact]
+        public void VerticalSuperShotReceivedOnlineFliesTheSenderHeadingMirrored()
+        {
+            game.Run(() =>
+            {
+                Character tio = new Character("tio", 0);
+                DiscTrajectory sent = new VerticalSuperShot(tio, 1);
+                Vector2 shotPos;
+                PacketReader reader = SentOnline(sent, ShotTypes.Linear, out shotPos);
+                FlyMirrored(sent, LinearTrajectory.receiveFromNetwork(shotPos, reader), 30);
+            });
+        }
 
+        /// <summary>
+        /// A copy of player one's curve, as the landing marker and the computer opponent fly one,
+        /// bounces off the wall as the curve does.
+        /// </summary>
+        [Fact]
+        public void PlayerOnesCurveAndItsCopyBounceOffTheWallAlike()
+        {
+            game.Run(() =>
+            {
+                Character ogro = new Character("ogro", 1);
+                CurveParameters c = new CurveParameters { direction = new Vector2(1, 0), radius = 30, right = true };
+                DiscTrajectory curve = new CircularTrajectory(ogro.Position2D, ogro.shootSpeed, c, ogro);
+                DiscTrajectory copy = curve.clone();
+                float wall = GameManager.Instance.stadiumMaxY - GameManager.Instance.discRadius;
+                bool bounced = false;
                 for (int i = 0; i < 150; i++)
                 {
-                    sent.simulate(Frame);
-                    received.simulate(Frame);
-                    Assert.Equal(-sent.currentPosition.X, received.currentPosition.X, 2);
-                    Assert.Equal(sent.currentPosition.Y, received.currentPosition.Y, 2);
+                    curve.simulate(Frame);
+                    copy.simulate(Frame);
+                    bounced |= Math.Abs(curve.currentPosition.Y) == wall;
+                    Assert.Equal(curve.currentPosition.X, copy.currentPosition.X, 2);
+                    Assert.Equal(curve.currentPosition.Y, copy.currentPosition.Y, 2);
                 }
-                Assert.NotEqual(new Vector2(1, 0), sent.currentDirection);
+                Assert.True(bounced);
             });
         }
     }

@@ -62,10 +62,10 @@ namespace SkinningSample
             sampleWeightsHoriz = new float[Sample_Count];
             sampleWeightsVert = new float[Sample_Count];
 
-            // Texel step is one over (Dims - 5); for Dims = 512 that is 1/507, about 0.00197 in
-            // texture coordinates.
-            int oW = Dims - 5; //output width
-            int oH = Dims - 5; //output height
+            // Texel step is one over Dims; for Dims = 512 that is 1/512, about 0.00195 in texture
+            // coordinates.
+            int oW = Dims; //output width
+            int oH = Dims; //output height
             SetBlurEffectParameters(1.0f / (float)oW, 0, ref sampleOffsetsHoriz, ref sampleWeightsHoriz);
             SetBlurEffectParameters(0, 1.0f / (float)oH, ref sampleOffsetsVert, ref sampleWeightsVert);
         }
@@ -99,10 +99,9 @@ namespace SkinningSample
             effect.Parameters["SampleWeights"].SetValue(sampleWeightsHoriz);
             DrawFullscreenQuadUseRT(InputTexture, intermediateRT, effect);
 
-            // The vertical pass samples OutputRT while the draw call that follows renders
-            // intermediateRT into OutputRT, so that order has to be kept in mind when changing the
-            // passes.
-            effect.Parameters["SceneTex"].SetValue(OutputRT);
+            // The vertical pass samples the horizontal pass's result in intermediateRT and renders
+            // into OutputRT.
+            effect.Parameters["SceneTex"].SetValue(intermediateRT);
             effect.Parameters["SampleOffsets"].SetValue(sampleOffsetsVert);
             effect.Parameters["SampleWeights"].SetValue(sampleWeightsVert);
             DrawFullscreenQuadUseRT(intermediateRT, OutputRT, effect);

@@ -81,8 +81,8 @@ namespace SkinningSample {
         int[] startRangeKeyFrames;
         int totalRanges;
         /// <summary>
-        /// Caches which keyframe index a given start time maps to. Only 10 distinct start times
-        /// fit, because the arrays are sized 10 and an 11th new time would index past the end.
+        /// Caches which keyframe index a given start time maps to. The arrays start with room for
+        /// 10 distinct start times and double when they are full.
         /// </summary>
         private int startRangeTimeSpanSearch(TimeSpan ts)
         {
@@ -112,6 +112,11 @@ namespace SkinningSample {
                 if (key > 1)
                 {
                     key--;
+                }
+                if (totalRanges == startRangeTimeSpans.Length)
+                {
+                    Array.Resize(ref startRangeTimeSpans, totalRanges * 2);
+                    Array.Resize(ref startRangeKeyFrames, totalRanges * 2);
                 }
                 startRangeTimeSpans[totalRanges] = ts;
                 startRangeKeyFrames[totalRanges++] = key;
@@ -152,6 +157,8 @@ namespace SkinningSample {
             endTimeSwitch = TimeSpan.FromMilliseconds(end / fps * 1000);
             startKeyFrameSwitch = getKeyFrameNumber(startTimeSwitch);
             currentTimeSwitch = startTimeSwitch;
+            // A loop plays at the default speed, whatever speed the switch before it had.
+            speedSwitch = defaultSpeed;
             isLoopingSwitch = true;
             isSwitching = true;
         }
@@ -254,7 +261,8 @@ namespace SkinningSample {
                 substitute(keyframeZero, h - 1);
             }
 
-            if (ftInterchange)
+            // ftInterchange was flipped above, so false means this call read buffer 0.
+            if (!ftInterchange)
             {
                 lastKeyNum0 = key;
             }
@@ -277,23 +285,22 @@ namespace SkinningSample {
 
         public Matrix[] BlendTransforms(Matrix[] fromTransforms, Matrix[] toTransforms)
         {
-
+            // The blend goes to a new array, so neither pose passed in is changed: both may be
+            // the read buffers, whose bones carry over to later reads.
+            Matrix[] blended = new Matrix[fromTransforms.Length];
             for (int i = 0; i < fromTransforms.Length; i++)
             {
-                // The blend writes into toTransforms and returns it, so the buffer passed in is
-                // changed. A blend_factor of 0 gives the from pose and 1 gives the to pose.
-                toTransforms[i] = fromTransforms[i] * (1.0f - blend_factor) + toTransforms[i] * (blend_factor);
+                // A blend_factor of 0 gives the from pose and 1 gives the to pose.
+                blended[i] = fromTransforms[i] * (1.0f - blend_factor) + toTransforms[i] * (blend_factor);
             }
 
-            return toTransforms;
+            return blended;
         }
 
         public void Update(TimeSpan time, bool relative, Matrix root) {
             if (relative)
             {
-                // Only the milliseconds part of the elapsed time is used, so a step of one second
-                // or more loses its whole seconds.
-                currentTime += TimeSpan.FromMilliseconds(time.Milliseconds * speedCurrent);
+                currentTime += TimeSpan.FromMilliseconds(time.TotalMilliseconds * speedCurrent);
             }
             else
             {
@@ -327,7 +334,7 @@ namespace SkinningSample {
 
             if (isSwitching)
             {
-                currentTimeSwitch += TimeSpan.FromMilliseconds(time.Milliseconds * speedSwitch);
+                currentTimeSwitch += TimeSpan.FromMilliseconds(time.TotalMilliseconds * speedSwitch);
 
                 if (currentTimeSwitch >= endTimeSwitch)
                 {
@@ -342,7 +349,7 @@ namespace SkinningSample {
                 }
 
                 // The blend goes from 0 to 1 in about 200 ms (0.005 per ms).
-                blend_factor += blend_speed * time.Milliseconds;
+                blend_factor += blend_speed * (float)time.TotalMilliseconds;
                 if (criticalTransition)
                 {
                     boneTransforms = breakpointBoneTransforms;

@@ -224,11 +224,12 @@ namespace SkinningSample.Input
         }
 
         /// <summary>
-        /// This only stops the timer; the pad's motors are not reset here.
+        /// Stops the timer and the pad's motors.
         /// </summary>
         public void endVibration()
         {
             vibrating = false;
+            GamePad.SetVibration(playerIndex, 0, 0);
         }
 
         /// <summary>

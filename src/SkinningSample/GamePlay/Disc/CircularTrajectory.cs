@@ -51,6 +51,10 @@ namespace SkinningSample.GamePlay.Disc
             this.direction = c.direction;
             this.linearSpeed = c.linearSpeed;
             this.right = c.right;
+            this.invertX = c.invertX;
+            this.currentPosition = c.currentPosition;
+            this.initialDirection = c.initialDirection;
+            this.currentDirection = c.currentDirection;
 
         }
         /// <summary>

@@ -57,7 +57,7 @@ namespace SkinningSample.GamePlay.Disc
         public float totalRecievingTime = 300;
         public float totalShootingTime = 300;
         /// <summary>
-        /// bump sets this to BUMP_TIME. networkBump keeps whatever value is already here.
+        /// bump and networkBump set this to BUMP_TIME.
         /// </summary>
         private float totalBumpingTime = 5000;
         private float bumpingVerticalSpeed = 0.03f;
@@ -508,6 +508,7 @@ namespace SkinningSample.GamePlay.Disc
 
 
             bumping = true;
+            totalBumpingTime = BUMP_TIME;
 
             //each direction takes around 1 second to full pi
             float xSpeed = (float)bumpRand.Next(50, 101) / 10000;
