@@ -80,7 +80,7 @@ namespace Particle3DSample.Stadium
 
                 float sinus = (float)Math.Sin(elapsedShakeTime / SHAKE_TIME * 4 * Math.PI);
                 float shake = shakeFactor * sinus;
-                elapsedShakeTime += (float)gameTime.ElapsedGameTime.Milliseconds;
+                elapsedShakeTime += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
 
                 Vector3 newPosition = initialPosition + shakeDirection * shake;
 
