@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The computer opponent (issue 6), in a match run through SkinningSampleGame.Update.
+    /// The computer opponent, in a match run through SkinningSampleGame.Update.
     /// </summary>
     [Collection("Game")]
     public class AITests

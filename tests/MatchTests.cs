@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The match (issue 5): a single-player match from the selection screen to the end menu,
+    /// The match: a single-player match from the selection screen to the end menu,
     /// then GameManager's rules.
     /// </summary>
     [Collection("Game")]

@@ -18,7 +18,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Online play (issue 8) against a remote console that the test plays through the Net
+    /// Online play against a remote console that the test plays through the Net
     /// stand-in. NetworkGameStarter reads LB/RB from GamePad itself, so player one's pad is an
     /// SDL virtual gamepad; the matchmaking loop runs on its own thread, so waits are wall-clock.
     /// </summary>

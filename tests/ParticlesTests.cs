@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Particles (issue 7): what the match spawns is drawn for its settings' duration, and a
+    /// Particles: what the match spawns is drawn for its settings' duration, and a
     /// super shot burns in its kind's colour.
     /// </summary>
     [Collection("Game")]

@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The screen framework and the menus (issue 3) and the two-player selection base (issue 9),
+    /// The screen framework and the menus and the two-player selection base,
     /// driven through the ScreenManager with InputStates handed to the top screen.
     /// </summary>
     [Collection("Game")]

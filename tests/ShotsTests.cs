@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Throws (issue 5): straight, curved and super shots, and a super shot sent online.
+    /// Throws: straight, curved and super shots, and a super shot sent online.
     /// </summary>
     [Collection("Game")]
     public class ShotsTests
