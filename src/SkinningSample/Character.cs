@@ -185,7 +185,7 @@ namespace SkinningSample
                 rangeSpeeds[i] = 1.0f;
             }
 
-            string rootName = "";
+            string handName = "";
             
 
             // Player defined as Player 1 by default
@@ -237,7 +237,7 @@ namespace SkinningSample
                 offsetTransforms = Matrix.CreateScale(scale);
 
                 handAdaptionTransform = Matrix.CreateScale(4) * Matrix.CreateRotationZ(1.2f) * Matrix.CreateTranslation(-27.0f, 36.0f, 10.0f);
-                rootName = "R_Hand";
+                handName = "R_Hand";
                 loadName = "ogrito";
             }
             if (name == "tio")
@@ -270,7 +270,7 @@ namespace SkinningSample
                 rangeStarts[8] = 152;
                 rangeEnds[8] = 172;
                 handAdaptionTransform = Matrix.CreateTranslation(Disc.Instance.OFFSET_TRANSLATION + new Vector3(0.0f, 0.0f, 1.0f)) * Matrix.CreateRotationX(MathHelper.PiOver2) * Matrix.CreateScale(2, 14, 2) * Matrix.CreateRotationZ(0.6f) * Matrix.CreateTranslation(-46.7f, 72, 21.5f);
-                rootName = "D_antebrazo01";
+                handName = "D_antebrazo01";
                 loadName = "tioandacorre";
             }
             if (name == "tia")
@@ -304,7 +304,7 @@ namespace SkinningSample
                 rangeStarts[8] = 242;
                 rangeEnds[8] = 262;
                 handAdaptionTransform = Matrix.CreateTranslation(Disc.Instance.OFFSET_TRANSLATION + new Vector3(0.0f, 0.0f, 1.0f)) * Matrix.CreateRotationX(MathHelper.PiOver2) * Matrix.CreateScale(2, 14, 2) * Matrix.CreateRotationZ(0.6f) * Matrix.CreateTranslation(-51.6f, 69, 6.7f);
-                rootName = "D_antebrazo01";
+                handName = "D_antebrazo01";
                 loadName = "tiaanimacion";
             }
             if (name == "ogro")
@@ -335,7 +335,7 @@ namespace SkinningSample
                 rangeStarts[8] = 160;
                 rangeEnds[8] = 183;
                 handAdaptionTransform = Matrix.CreateScale(2, 2, 2) * Matrix.CreateRotationY(1.2f) * Matrix.CreateTranslation(-51.6f, 90, 6.7f);
-                rootName = "D_antebrazo";
+                handName = "D_antebrazo";
                 loadName = "ogrito";
             }
 
@@ -356,7 +356,7 @@ namespace SkinningSample
                 model = GraphicsManager.Instance.Content.Load<Microsoft.Xna.Framework.Graphics.Model>(loadName);
             }
             GraphicsManager.Instance.initializeBones(model, playerNumber);
-            initializeAnimation(rootName);
+            initializeAnimation(handName);
 
             currentState = PlayerState.Rest;
 
@@ -493,7 +493,7 @@ namespace SkinningSample
             // because the models face the opposite way from direction2D.
             charTransform = offsetTransforms * Matrix.CreateRotationY(getRotation()) * Matrix.CreateTranslation(position) * Matrix.Identity;
 
-            // The hand bone index comes from the model's skeleton, so it has to match rootName
+            // The hand bone index comes from the model's skeleton, so it has to match handName
             // from the constructor.
             handTransform = clipPlayer.GetSkinTransforms()[handIndex];
 

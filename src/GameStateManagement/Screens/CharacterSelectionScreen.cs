@@ -63,11 +63,11 @@ namespace GameStateManagement.Screens
         /// <summary>
         /// weird hardcoded rotation for displaying the characters
         /// </summary>
-        float rotationY = 1.3236215f;
+        float rotationX = 1.3236215f;
         /// <summary>
         /// weird hardcoded rotation for displaying the characters
         /// </summary>
-        float rotation2Y = -0.88968635f;
+        float rotation2X = -0.88968635f;
         /// <summary>
         /// instance so we can reference from the main menu
         /// </summary>
@@ -144,23 +144,23 @@ namespace GameStateManagement.Screens
             WorldCharacters = new Matrix[2];
             // Index 0 is the left, first-player model and index 1 the right one; LoadCharacter
             // overwrites these for some characters.
-            WorldCharacters[0] = Matrix.CreateRotationX(rotationY);
-            WorldCharacters[1] = Matrix.CreateRotationX(rotation2Y);
-            MenuEntryTwoPlayers dude = new MenuEntryTwoPlayers("ogro");
-            MenuEntryTwoPlayers soldier = new MenuEntryTwoPlayers("tio");
-            MenuEntryTwoPlayers mrfun = new MenuEntryTwoPlayers("tia");
+            WorldCharacters[0] = Matrix.CreateRotationX(rotationX);
+            WorldCharacters[1] = Matrix.CreateRotationX(rotation2X);
+            MenuEntryTwoPlayers ogroEntry = new MenuEntryTwoPlayers("ogro");
+            MenuEntryTwoPlayers tioEntry = new MenuEntryTwoPlayers("tio");
+            MenuEntryTwoPlayers tiaEntry = new MenuEntryTwoPlayers("tia");
 
-            // Handlers and names do not line up, but all three only call playerSelected, and the
-            // character is taken from the entry text in LoadCharacter.
-            dude.Selected += TioSelected;
-            soldier.Selected += DudeSelected;
-            mrfun.Selected += TiaSelected;
+            // All three handlers only call playerSelected; the character is taken from the entry
+            // text in LoadCharacter.
+            ogroEntry.Selected += OgroSelected;
+            tioEntry.Selected += TioSelected;
+            tiaEntry.Selected += TiaSelected;
             
             // The order here decides the menu index, so buttonPositions and the botonPersonaje
             // textures 0 to 2 must follow tio, tia, ogro.
-            menuEntries.Add(soldier);
-            menuEntries.Add(mrfun);
-            menuEntries.Add(dude);
+            menuEntries.Add(tioEntry);
+            menuEntries.Add(tiaEntry);
+            menuEntries.Add(ogroEntry);
             
 
             
@@ -201,7 +201,7 @@ namespace GameStateManagement.Screens
         /// <summary>
         /// callback function @event
         /// </summary>
-        void TioSelected(object sender, PlayerIndexEventArgs e)
+        void OgroSelected(object sender, PlayerIndexEventArgs e)
         {
             playerSelected(e.PlayerIndex);
         }
@@ -209,7 +209,7 @@ namespace GameStateManagement.Screens
         /// <summary>
         /// callback function @event
         /// </summary>
-        void DudeSelected(object sender, PlayerIndexEventArgs e)
+        void TioSelected(object sender, PlayerIndexEventArgs e)
         {
             playerSelected(e.PlayerIndex);
         }
@@ -411,7 +411,7 @@ namespace GameStateManagement.Screens
                     }
                     else
                     {
-                        WorldCharacters[0] = Matrix.CreateRotationX(rotationY);
+                        WorldCharacters[0] = Matrix.CreateRotationX(rotationX);
                     }
                 }
                 if (playerNumber == 1)
@@ -419,10 +419,10 @@ namespace GameStateManagement.Screens
                     if (charName == "tia")
                     {
                         highlightedChar[playerNumber].position.Y += 5;
-                        WorldCharacters[1] = Matrix.CreateScale(0.85f) * Matrix.CreateRotationX(rotation2Y);
+                        WorldCharacters[1] = Matrix.CreateScale(0.85f) * Matrix.CreateRotationX(rotation2X);
                     }
                     else
-                        WorldCharacters[1] = Matrix.CreateRotationX(rotation2Y);
+                        WorldCharacters[1] = Matrix.CreateRotationX(rotation2X);
 
                     // The second-player model is moved to a fixed spot on the right of the scene,
                     // after which ogro gets a further X shift.

@@ -23,7 +23,7 @@ namespace SkinningSample.Network
         private Vector2 rollDir;
         private Vector2 holdPosition;
         public PackageTypes currentUpdateType;
-        private Vector2 shotDirection;
+        private Vector2 bumpTarget;
         private Vector2 shotPosition;
 
         //main variables
@@ -629,7 +629,7 @@ namespace SkinningSample.Network
         public void localDiscBump(Vector2 from, Vector2 to)
         {
             shotPosition = from;
-            shotDirection = to;
+            bumpTarget = to;
             LocalNetworkGamer gamer = networkSession.LocalGamers[0];
 
             sendDiscBumpPackage(gamer);
@@ -640,7 +640,7 @@ namespace SkinningSample.Network
             // Bump packets also have no timing header.
             packetWriter.Write((byte)PackageTypes.DiscBump);
             packetWriter.Write(shotPosition);
-            packetWriter.Write(shotDirection);
+            packetWriter.Write(bumpTarget);
             gamer.SendData(packetWriter, SendDataOptions.Reliable);
         }
 
@@ -649,10 +649,10 @@ namespace SkinningSample.Network
             Vector2 position = packetReader.ReadVector2();
             position.X = -position.X;
 
-            Vector2 direction = packetReader.ReadVector2();
-            direction.X = -direction.X;
+            Vector2 target = packetReader.ReadVector2();
+            target.X = -target.X;
 
-            Disc.Instance.networkBump(position, direction);
+            Disc.Instance.networkBump(position, target);
         }
 
 
