@@ -140,8 +140,7 @@ namespace GameStateManagement
                 // Moves up to ±5 per axis each frame, then pulls 5% of the way toward (200, 200).
                 enemyPosition.X+=(float)(random.NextDouble()-0.5) *10;
                 enemyPosition.Y+=(float)(random.NextDouble()-0.5) *10;
-                Vector2 toLerp = new Vector2(200, 200);
-                enemyPosition = Vector2.Lerp(enemyPosition, toLerp, 0.05f);
+                enemyPosition = Vector2.Lerp(enemyPosition, new Vector2(200, 200), 0.05f);
                 sk.Update(gameTime);
             }
         }
@@ -213,8 +212,6 @@ namespace GameStateManagement
         public override void Draw(GameTime gameTime)
         {
             sk.Draw(gameTime);
-
-            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
         }
 
 

@@ -134,13 +134,11 @@ namespace GameStateManagement
         public override void Draw(GameTime gameTime)
         {
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-            SpriteFont font = ScreenManager.Font;
 
             // The background is drawn before this batch begins, so the highlights sit on top of
             // it.
             GraphicsManager.Instance.DrawBackground(MainMenuTexture, TransitionAlpha);
             
-            Vector2 position = new Vector2(100f, 150f);
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
             if (Guide.IsTrialMode)
             {
@@ -150,7 +148,6 @@ namespace GameStateManagement
             }
             for (int i = 0; i < menuEntries.Count; i++)
             {
-                MenuEntry menuEntry = menuEntries[i];
                 // No highlight is drawn while another screen has focus.
                 bool isSelected = IsActive && (i == selectedEntry);
 

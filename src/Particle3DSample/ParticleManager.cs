@@ -181,14 +181,14 @@ namespace Particle3DSample
         {
             // Every spawn point uses the same 0.7 scale from gameplay coordinates to particle
             // space.
-            explosionParticles.AddParticle(pos * 0.7f, Vector3.Zero);
+            explosionParticles.AddParticle(pos * GraphicsManager.SCALE_FACTOR, Vector3.Zero);
         }
 
         void UpdateSmokePlume(int player)
         {
             Vector3 pos = GameManager.Instance.players[player].position;
             // Adds one particle per frame per smoking player, one unit above the scaled position.
-            smokePlumeParticles.AddParticle(pos * 0.7f + Vector3.UnitY, Vector3.Zero);
+            smokePlumeParticles.AddParticle(pos * GraphicsManager.SCALE_FACTOR + Vector3.UnitY, Vector3.Zero);
         }
         void UpdateDiscTrail()
         {
@@ -202,7 +202,7 @@ namespace Particle3DSample
             {
                 return;
             }
-                discParticles.AddParticle(Disc.Instance.position * 0.7f + new Vector3(0, 0f, 2.0f * percentageDown), Vector3.Zero);
+                discParticles.AddParticle(Disc.Instance.position * GraphicsManager.SCALE_FACTOR + new Vector3(0, 0f, 2.0f * percentageDown), Vector3.Zero);
 
         }
 
@@ -215,15 +215,14 @@ namespace Particle3DSample
             {
                 for (int i = 0; i < fireParticlesPerFrame; i++)
                 {
-                    selectedFire.AddParticle(Disc.Instance.position * 0.7f, Vector3.Zero);
+                    selectedFire.AddParticle(Disc.Instance.position * GraphicsManager.SCALE_FACTOR, Vector3.Zero);
                 }
             }
             if (fireAroundCharacter)
             {
                 for (int i = 0; i < fireParticlesPerFrame; i++)
                 {
-                    Vector3 spawnPos = RandomPointOnCircle();
-                    selectedFire.AddParticle(spawnPos, Vector3.Zero);
+                    selectedFire.AddParticle(RandomPointOnCircle(), Vector3.Zero);
                 }
             }
 
@@ -266,7 +265,7 @@ namespace Particle3DSample
 
             }
             fireAroundCharacter = true;
-            fireCenter = position * 0.7f;
+            fireCenter = position * GraphicsManager.SCALE_FACTOR;
         }
         public void unBurnCharacter()
         {
@@ -279,8 +278,6 @@ namespace Particle3DSample
         /// </summary>
         public void Draw(GameTime gameTime)
         {
-            Viewport viewport = device.Viewport;
-            float aspectRatio = viewport.Width / (float)device.Viewport.Height;
             Matrix view = GraphicsManager.Instance.view;
             Matrix projection = GraphicsManager.Instance.projection;
             explosionParticles.SetCamera(view, projection);

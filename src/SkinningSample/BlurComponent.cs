@@ -64,10 +64,8 @@ namespace SkinningSample
 
             // Texel step is one over Dims; for Dims = 512 that is 1/512, about 0.00195 in texture
             // coordinates.
-            int oW = Dims; //output width
-            int oH = Dims; //output height
-            SetBlurEffectParameters(1.0f / (float)oW, 0, ref sampleOffsetsHoriz, ref sampleWeightsHoriz);
-            SetBlurEffectParameters(0, 1.0f / (float)oH, ref sampleOffsetsVert, ref sampleWeightsVert);
+            SetBlurEffectParameters(1.0f / Dims, 0, ref sampleOffsetsHoriz, ref sampleWeightsHoriz);
+            SetBlurEffectParameters(0, 1.0f / Dims, ref sampleOffsetsVert, ref sampleWeightsVert);
         }
 
 

@@ -353,7 +353,7 @@ namespace SkinningSample
             // Load model
             lock (loadLock)
             {
-                model = GraphicsManager.Instance.Content.Load<Microsoft.Xna.Framework.Graphics.Model>(loadName);
+                model = GraphicsManager.Instance.Content.Load<Model>(loadName);
             }
             GraphicsManager.Instance.initializeBones(model, playerNumber);
             initializeAnimation(handName);
@@ -580,8 +580,8 @@ namespace SkinningSample
                     // rollScale is about 1.35.
                     float rollFrames = (rangeLengths[6]) / (clipPlayer.fps / 1000.0f);
                     float rollScale = rollFrames / maxRollTime;
-                    clipPlayer.switchToNotLoopCritical((float)rangeStarts[6], (float)rangeEnds[6],
-                                    (float)rangeStarts[0], (float)rangeEnds[0], rollScale);
+                    clipPlayer.switchToNotLoopCritical(rangeStarts[6], rangeEnds[6],
+                                    rangeStarts[0], rangeEnds[0], rollScale);
                     
 
                     startRollPosition = Position2D;
@@ -647,7 +647,7 @@ namespace SkinningSample
             // half-plane, and a zero X is handled separately to avoid dividing by zero.
             if (new_direction.X != 0)
             {
-                newRotY = (float)Math.Atan((double)(new_direction.Y / new_direction.X));
+                newRotY = (float)Math.Atan(new_direction.Y / new_direction.X);
                 
             }
             else
@@ -720,7 +720,7 @@ namespace SkinningSample
 
             if (new_direction.X != 0)
             {
-                newRotY = (float)Math.Atan((double)(new_direction.Y / new_direction.X));
+                newRotY = (float)Math.Atan(new_direction.Y / new_direction.X);
                     
             }
             else
@@ -833,8 +833,8 @@ namespace SkinningSample
                 {
                     if (currentState == PlayerState.BumpingDisc)
                     {
-                        clipPlayer.switchToNotLoopCritical((float)rangeStarts[4], (float)rangeEnds[4],
-                            (float)rangeStarts[0], (float)rangeEnds[0]);
+                        clipPlayer.switchToNotLoopCritical(rangeStarts[4], rangeEnds[4],
+                            rangeStarts[0], rangeEnds[0]);
                         animationState = PlayerState.BumpingDisc;
                     }
                 }
@@ -895,17 +895,15 @@ namespace SkinningSample
 
             // The Z range gets an extra radius of slack on both sides, but X does not, so a disc
             // just beyond the side lines still counts.
-            bool inLimits = (discPos.X >= moveLimits[0] && discPos.X <= moveLimits[1] &&
+            return (discPos.X >= moveLimits[0] && discPos.X <= moveLimits[1] &&
                 discPos.Y >= moveLimits[2] - radius && discPos.Y <= moveLimits[3] + radius);
-            return inLimits;
         }
 
         public bool inLimits(Vector2 discPos)
         {
 
-            bool inLimits = (discPos.X >= moveLimits[0] && discPos.X <= moveLimits[1] &&
+            return (discPos.X >= moveLimits[0] && discPos.X <= moveLimits[1] &&
                 discPos.Y >= moveLimits[2] && discPos.Y <= moveLimits[3]);
-            return inLimits;
         }
         
         /// <summary>
@@ -1029,9 +1027,7 @@ namespace SkinningSample
             active = false;
             Disc.Instance.stopped = false;
 
-            int r = 3;
-            int o = 0;
-            clipPlayer.switchToNotLoopCritical((float)rangeStarts[r], (float)rangeEnds[r], (float)rangeStarts[o], (float)rangeEnds[o]);
+            clipPlayer.switchToNotLoopCritical(rangeStarts[3], rangeEnds[3], rangeStarts[0], rangeEnds[0]);
 
         }
 
@@ -1120,7 +1116,7 @@ namespace SkinningSample
             // bone, or loading fails here.
             SkinningData skinningData = model.Tag as SkinningData;
             if (skinningData == null)
-                throw new System.InvalidOperationException("This model does not contain a SkinningData tag.");
+                throw new InvalidOperationException("This model does not contain a SkinningData tag.");
 
             clipPlayer = new ClipPlayer(this, skinningData, 24);
 

@@ -242,7 +242,6 @@ namespace SkinningSample {
             {
                 key = lastKeyNum;
             }
-            int h;
             for (; key < keyframeList.Count; key++)
             {
                 Keyframe kf = keyframeList[key];
@@ -255,10 +254,9 @@ namespace SkinningSample {
                 array[kf.Bone] = kf.Transform;
             }
             
-            h = key;
             if (ts < keyframeList[keyframeZero].Time)
             {
-                substitute(keyframeZero, h - 1);
+                substitute(keyframeZero, key - 1);
             }
 
             // ftInterchange was flipped above, so false means this call read buffer 0.
@@ -279,8 +277,7 @@ namespace SkinningSample {
         }
         public Matrix[] GetTransformsFromTime(float time, int keyframeZero)
         {
-            TimeSpan ts = TimeSpan.FromMilliseconds(time / fps * 1000);
-            return GetTransformsFromTime(ts, keyframeZero);
+            return GetTransformsFromTime(TimeSpan.FromMilliseconds(time / fps * 1000), keyframeZero);
         }
 
         public Matrix[] BlendTransforms(Matrix[] fromTransforms, Matrix[] toTransforms)

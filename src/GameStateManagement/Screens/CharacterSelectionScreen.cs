@@ -365,8 +365,7 @@ namespace GameStateManagement.Screens
                 showedCharacter[playerNumber] = highLighted; 
                 // Each change starts a new thread, so several loads for the same player can be
                 // queued on the lock; LoadCharacter skips those no longer highlighted.
-                Thread ls = new Thread(() => { LoadCharacter(highLighted,playerNumber); });
-                ls.Start(); 
+                new Thread(() => { LoadCharacter(highLighted,playerNumber); }).Start();
             }
         }
 
@@ -458,7 +457,6 @@ namespace GameStateManagement.Screens
                 OnlineGame = false;
             
 
-            GameManager gm = GameManager.Instance;
             GamePadState gp = GamePad.GetState(GameManager.controllingPlayer.Value);
             GraphicsManager.Instance.ingame = false;
             // Online the second slot holds the opponent's character, so two models are drawn even
@@ -537,7 +535,7 @@ namespace GameStateManagement.Screens
             // about once a second; alpha above 1 is clamped by Color.
             float glowVal = (float)Math.Sin(seconds * 6) * 0.8f + 1.2f;
             if (!selected)
-                color = new Color((float)color.R, (float)color.G, (float)color.B, glowVal);
+                color = new Color(color.R, color.G, color.B, glowVal);
 
             spriteBatch.Draw(tex, position, color);
 

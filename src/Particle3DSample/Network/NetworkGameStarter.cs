@@ -165,10 +165,9 @@ namespace Particle3DSample.Network
         /// </summary>
         void GamerJoinedEventHandler(object sender, GamerJoinedEventArgs e)
         {
-            int gamerIndex = networkSession.AllGamers.IndexOf(e.Gamer);
             // With maxGamers of 2, a count of 2 means the opponent has arrived. The opponent's
             // gamertag is taken from the joining gamer, never from the local one.
-            if (networkSession.AllGamers.Count == 2 && !e.Gamer.IsLocal)
+            if (networkSession.AllGamers.Count == maxGamers && !e.Gamer.IsLocal)
             {
                 connected = true;
 
@@ -695,8 +694,6 @@ namespace Particle3DSample.Network
                     remotelyAccepted = true;
                     acceptedACK = true;
                     CharacterSelectionScreen.OnlineGame = true;
-
-                    int oldRemoteCharacter = remoteCharacter;
 
                     // A short or malformed packet leaves the fields read so far and keeps the rest
                     // at their previous values instead of aborting the read loop.

@@ -49,7 +49,7 @@ namespace Particle3DSample.Stadium
             {
                 // The scale is applied last, so positions are scaled too: copy i sits at 0.7 times
                 // (initialPosition + separation*i).
-                transform[i] = Matrix.CreateRotationX( -(float)Math.PI/2 ) * Matrix.CreateRotationY(Yrotation) * Matrix.CreateTranslation( initialPosition + separation*i) * Matrix.CreateScale(0.7f) ;
+                transform[i] = Matrix.CreateRotationX( -(float)Math.PI/2 ) * Matrix.CreateRotationY(Yrotation) * Matrix.CreateTranslation( initialPosition + separation*i) * Matrix.CreateScale(GraphicsManager.SCALE_FACTOR) ;
             }
 
             shaking = false;
@@ -86,7 +86,7 @@ namespace Particle3DSample.Stadium
 
                 for (int i = 0; i < numCopies; i++)
                 {
-                    transform[i] = Matrix.CreateRotationX(-(float)Math.PI / 2) * Matrix.CreateRotationY(Yrotation) * Matrix.CreateTranslation(newPosition + separation * i) * Matrix.CreateScale(0.7f);
+                    transform[i] = Matrix.CreateRotationX(-(float)Math.PI / 2) * Matrix.CreateRotationY(Yrotation) * Matrix.CreateTranslation(newPosition + separation * i) * Matrix.CreateScale(GraphicsManager.SCALE_FACTOR);
                 }
             }
         }

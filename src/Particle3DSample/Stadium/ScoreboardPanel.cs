@@ -64,8 +64,8 @@ namespace Particle3DSample.Stadium
             DrawRoundMark(gameManager.roundsWon[0] > 1);
             // Only scores from 0 to 99 show correctly; 100 or more gives a tens digit of 10 or
             // above, which DrawDigit does not draw.
-            DrawDigit((int)gameManager.scores[0]/10);
-            DrawDigit((int)gameManager.scores[0]%10);
+            DrawDigit(gameManager.scores[0]/10);
+            DrawDigit(gameManager.scores[0]%10);
             DrawBlank();
             // roundTime is treated as milliseconds, so 45900 shows as 45; only the last two digits
             // of the seconds appear.
@@ -73,8 +73,8 @@ namespace Particle3DSample.Stadium
             DrawDigit((time % 100) / 10, true);
             DrawDigit((time % 10), true);
             DrawBlank();
-            DrawDigit((int)gameManager.scores[1]/10);
-            DrawDigit((int)gameManager.scores[1]%10);
+            DrawDigit(gameManager.scores[1]/10);
+            DrawDigit(gameManager.scores[1]%10);
             DrawRoundMark(gameManager.roundsWon[1] > 1);
             DrawRoundMark(gameManager.roundsWon[1] > 0);
         }

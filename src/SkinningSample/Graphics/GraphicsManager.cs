@@ -423,7 +423,7 @@ namespace SkinningSample.Graphics
                     mesh.Draw();
                 }
             }
-            catch (System.Exception)
+            catch (Exception)
             {
             }
         }
@@ -537,7 +537,6 @@ namespace SkinningSample.Graphics
 
         public void DrawScores(string[] names, int[] scores, int[] roundsWon)
         {
-            GameManager game = GameManager.Instance;
             //show scores
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
             // names, scores and roundsWon each need at least two entries. The positions assume a
@@ -677,10 +676,9 @@ namespace SkinningSample.Graphics
                     playerName = Gamer.SignedInGamers[player.inputManager.playerIndex].Gamertag;
             }
             Vector2 strSize = gamertagFont.MeasureString(playerName);
-            int scrWidth = 1280;
             // This centres the name horizontally. A name 200 pixels wide starts at x = 540, then
             // is moved 10 pixels left.
-            width = (scrWidth / 2) - (int)(strSize.X / 2);
+            width = (windowWidth / 2) - (int)(strSize.X / 2);
             // 986x204 centred on 1280x720 puts the sign's top-left at (147, 258). The name below
             // is drawn 80 pixels under that top edge.
             DrawCenteredSign(winnerBackground, 986, 204);
@@ -691,13 +689,10 @@ namespace SkinningSample.Graphics
 
         public void DrawCenteredSign(Texture2D t, int width, int height)
         {
-            int scrWidth = 1280;
-            int scrHeight = 720;
-
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
             // width and height must match the texture's real size for it to be centred. Integer
             // division puts the 354x354 draw sign at (463, 183).
-            spriteBatch.Draw(t, new Vector2(scrWidth/2-width/2, scrHeight/2-height/2), Color.White);
+            spriteBatch.Draw(t, new Vector2(windowWidth/2-width/2, windowHeight/2-height/2), Color.White);
             spriteBatch.End();
         }
 
@@ -733,14 +728,12 @@ namespace SkinningSample.Graphics
         public void DrawNetworkMessage(string s)
         {
             int height = 610;
-            string s2 = s;
-            Vector2 strSize = gameFont.MeasureString(s2);
-            int scrWidth = 1280;
+            Vector2 strSize = gameFont.MeasureString(s);
             // This centres the message horizontally at a fixed height of 610, sized for a
             // 1280-wide screen.
-            int width = (scrWidth / 2) - (int)(strSize.X / 2);
+            int width = (windowWidth / 2) - (int)(strSize.X / 2);
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
-            spriteBatch.DrawString(gameFont, s2, new Vector2(width, height), Color.Red);
+            spriteBatch.DrawString(gameFont, s, new Vector2(width, height), Color.Red);
             spriteBatch.End();
         }
         public void DrawNetworkErrorMessage(string s)
@@ -787,7 +780,7 @@ namespace SkinningSample.Graphics
             Rectangle bounds = new Rectangle(0, 0, vp.Width, vp.Height);
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
             // fade 0 gives a black tint and 255 the untinted texture. Alpha stays at 255.
-            spriteBatch.Draw(tex, bounds, new Color((int)fade,(int)fade,(int)fade));
+            spriteBatch.Draw(tex, bounds, new Color(fade,fade,fade));
             spriteBatch.End();
         }
 

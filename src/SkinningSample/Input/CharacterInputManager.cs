@@ -155,7 +155,7 @@ namespace SkinningSample.Input
 
                     // A launch is requested on every frame A is down; holding_disc is checked only
                     // for the roll and bump below.
-                    GameManager.Instance.launchDisc((Character)controlled, trajectory);
+                    GameManager.Instance.launchDisc(controlled, trajectory);
                 }
 
 

@@ -178,12 +178,11 @@ namespace SkinningSample.GamePlay.Disc
 
         protected Vector2 pointInCircle(float angle)
         {
-            Vector2 newPosition = new Vector2()
+            return new Vector2()
             {
                 X = center.X + (float)Math.Cos(currentAngle) * radius,
                 Y = center.Y + (float)Math.Sin(currentAngle) * radius
             };
-            return newPosition;
         }
 
         public override void update(float gameTime)

@@ -256,13 +256,11 @@ namespace SkinningSample.GamePlay.Disc
                     updateTrajectoryPosition(time);
                 }
             }
-            Matrix handTransform;
             if (attached)
             {
-                handTransform = attachedTo.handAdaptionTransform *
+                discTransform = attachedTo.handAdaptionTransform *
                                     attachedTo.handTransform *
                                     attachedTo.charTransform;
-                discTransform = handTransform;
                 // While held, the disc's X/Z follows the holder, so catch checks and sound use the
                 // holder's place.
                 position.X = attachedTo.position.X;
@@ -337,11 +335,9 @@ namespace SkinningSample.GamePlay.Disc
             {
                 c = justThrownBy;
             }
-            Matrix handTransform;
-            handTransform = c.handAdaptionTransform *
+            return c.handAdaptionTransform *
                                 c.handTransform *
                                 c.charTransform;
-            return handTransform;
         }
 
         public void checkCatch(Character[] players)
@@ -472,8 +468,7 @@ namespace SkinningSample.GamePlay.Disc
 
             totalBumpingTime = BUMP_TIME;
 
-            Vector2 from = Position2D;
-            trajectory = new LinearTrajectory(from, direction, dist / BUMP_TIME);
+            trajectory = new LinearTrajectory(Position2D, direction, dist / BUMP_TIME);
             DiscLandingMarker.Instance.initialize(trajectory, BUMP_TIME);
 
             //for network calling

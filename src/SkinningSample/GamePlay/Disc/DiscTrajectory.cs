@@ -68,8 +68,7 @@ namespace SkinningSample.GamePlay.Disc
         {
             // Flips only the Y part, which matches a bounce off the horizontal walls at
             // stadiumMinY and stadiumMaxY.
-            Vector2 result = new Vector2(v.X, -v.Y);
-            return result;
+            return new Vector2(v.X, -v.Y);
         }      
     }
 }

@@ -2,8 +2,7 @@ namespace SkinningSample
 {
     /// <summary>
     /// The kind of a shot, the byte after PackageTypes.Shot. Curve and Spiral share their values
-    /// with PowerType, which the curved trajectories write; Linear is the 0 that
-    /// VerticalSuperShot writes.
+    /// with PowerType, which the curved trajectories write; VerticalSuperShot writes Linear.
     /// </summary>
     enum ShotTypes : byte
     {

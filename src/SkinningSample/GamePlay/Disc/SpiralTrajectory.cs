@@ -53,8 +53,7 @@ namespace SkinningSample.GamePlay.Disc
                 this.originalRadius += rand * multiplier * gameTime * .8f;
                 float sinusWeight = (speedX - MIN_LOOP_OFFSET)/rankAmplitude;
                 float minWeight = 1.0f - sinusWeight;
-                float radius = this.originalRadius * MAX_REDUCTION_RATIO * minWeight + this.originalRadius * sinusWeight;
-                changeRadius(radius);
+                changeRadius(this.originalRadius * MAX_REDUCTION_RATIO * minWeight + this.originalRadius * sinusWeight);
             }
             base.update(gameTime);
             this.currentDirection = speedVector;
@@ -81,8 +80,7 @@ namespace SkinningSample.GamePlay.Disc
         /// </summary>
         public override DiscTrajectory clone()
         {
-            SpiralTrajectory n = new SpiralTrajectory(currentPosition, linearSpeed, c, controlled, rand);
-            return n;
+            return new SpiralTrajectory(currentPosition, linearSpeed, c, controlled, rand);
         }
         /// <summary>
         /// The field order must match receiveFromNetwork. X of the position is mirrored for the

@@ -102,7 +102,7 @@ namespace SkinningSample.GamePlay.Disc
         }
 
         public override void sendOverNetwork(PacketWriter pw) {
-            pw.Write((byte)0);
+            pw.Write((byte)ShotTypes.Linear);
             pw.Write(new Vector2(-currentPosition.X, currentPosition.Y));
             pw.Write(new Vector2(-initialDirection.X, initialDirection.Y));
             pw.Write(linearTrajectory.speed);
@@ -165,8 +165,7 @@ namespace SkinningSample.GamePlay.Disc
         {
             // Passes -upDown so the constructor's negation gives the same side again; the clone
             // starts again from the owner and not from the current position.
-            DiscTrajectory result = new VerticalSuperShot(controller, -upDown);
-            return result;
+            return new VerticalSuperShot(controller, -upDown);
         }
 
         /// <summary>
@@ -181,8 +180,7 @@ namespace SkinningSample.GamePlay.Disc
         {
             // The starting height is the literal 20, not the height field, which update overwrites
             // after every call.
-            float result = 20 + INITIAL_VERTICAL_SPEED * time + 0.5f * (gravity * time * time);
-            return result;
+            return 20 + INITIAL_VERTICAL_SPEED * time + 0.5f * (gravity * time * time);
         }
 
         /// <summary>
